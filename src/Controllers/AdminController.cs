@@ -41,7 +41,7 @@ namespace AskCode.Controllers
             var post = ed.Posts.First(it => it.PostId == id);
             Category cat = ed.Categories.First(x => x.CatId == post.CatId);
             cat.PostCount = cat.PostCount - 1;
-            ed.Entry(cat).State = System.Data.EntityState.Modified;
+            ed.Entry(cat).State = System.Data.Entity.EntityState.Modified;
             var z = ed.Comments.Where(x => x.PostId == id);
             foreach(Comment comment in z)
             {
@@ -91,7 +91,7 @@ namespace AskCode.Controllers
         {
             if(ModelState.IsValid)
             {
-                ed.Entry(i).State = System.Data.EntityState.Modified;
+                ed.Entry(i).State = System.Data.Entity.EntityState.Modified;
                 ed.SaveChanges();
                 Session["Message"] = "Editted";
                 return View("Users");
@@ -140,7 +140,7 @@ namespace AskCode.Controllers
 
                 Post p = ed.Posts.First(x => x.PostId == id);
                 p.CommentCount = p.CommentCount - 1;
-                ed.Entry(p).State = System.Data.EntityState.Modified;
+                ed.Entry(p).State = System.Data.Entity.EntityState.Modified;
                 return View("Posts");
             }
             

@@ -170,7 +170,7 @@ namespace AskCode.Controllers
                 {
                     HttpPostedFileBase file = Request.Files[i];
                     string fileName = System.IO.Path.GetFileName(file.FileName);
-                    file.SaveAs((Server.MapPath("~\\Files\\" + fileName)));
+                    file.SaveAs((Server.MapPath("~/Files/" + fileName)));
                     c.CommentFile += fileName + ",";
                 }
             }
@@ -343,7 +343,7 @@ namespace AskCode.Controllers
                 {
                     HttpPostedFileBase file = Request.Files[i];
                      string fileName = System.IO.Path.GetFileName(file.FileName);
-                     file.SaveAs((Server.MapPath("~\\Files\\" + fileName)));
+                     file.SaveAs((Server.MapPath("~/Files/" + fileName)));
                          c.CommentFile += fileName + ",";
                 }
             }
@@ -407,6 +407,16 @@ namespace AskCode.Controllers
             ViewBag.cat = "Most Popular";
             return cx.Posts.OrderByDescending(x => x.CommentCount).ToList();
           
+        }
+        //Signs the user in when the user name and password match a user
+        [HttpPost]
+        public ActionResult Login(string username, string password)
+        {
+            if (cx.Users.Any(x => x.Username == username && x.Password == password))
+                Session["username"] = username;
+            else
+                TempData["LoginError"] = "Wrong user name or password";
+            return RedirectToAction("Index", "Home");
         }
         public ActionResult Logout()
         {

@@ -1,0 +1,1 @@
+<%@ Application Inherits="AskCode.MvcApplication" Language="C#" %>
