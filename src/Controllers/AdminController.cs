@@ -135,12 +135,14 @@ namespace AskCode.Controllers
             {
                 ed.CommentVotes.Remove(item);
             }
+            int postId = ed.Comments.First(x => x.CommentId == id).PostId;
             hr.DeleteComment(id);
             {
 
-                Post p = ed.Posts.First(x => x.PostId == id);
+                Post p = ed.Posts.First(x => x.PostId == postId);
                 p.CommentCount = p.CommentCount - 1;
                 ed.Entry(p).State = System.Data.Entity.EntityState.Modified;
+                ed.SaveChanges();
                 return View("Posts");
             }
             
