@@ -17,33 +17,31 @@ namespace Ninject
 
     public class BindingTo<T>
     {
-        readonly Dictionary<Type, Func<object>> bindings;
-        readonly IKernel kernel;
+        readonly StandardKernel kernel;
 
-        internal BindingTo(Dictionary<Type, Func<object>> bindings, IKernel kernel)
+        internal BindingTo(StandardKernel kernel)
         {
-            this.bindings = bindings;
             this.kernel = kernel;
         }
 
         public void To<TImplementation>() where TImplementation : T
         {
-            bindings[typeof(T)] = () => kernel.TryGet(typeof(TImplementation));
+            kernel.bindings[typeof(T)] = () => kernel.TryGet(typeof(TImplementation));
         }
 
         public void ToMethod(Func<IKernel, T> method)
         {
-            bindings[typeof(T)] = () => method(kernel);
+            kernel.bindings[typeof(T)] = () => method(kernel);
         }
     }
 
     public class StandardKernel : IKernel
     {
-        readonly Dictionary<Type, Func<object>> bindings = new Dictionary<Type, Func<object>>();
+        internal readonly Dictionary<Type, Func<object>> bindings = new Dictionary<Type, Func<object>>();
 
         public BindingTo<T> Bind<T>()
         {
-            return new BindingTo<T>(bindings, this);
+            return new BindingTo<T>(this);
         }
 
         // A bound type comes from its binding; an unbound concrete class is built through its
@@ -52,7 +50,7 @@ namespace Ninject
         {
             if (bindings.TryGetValue(type, out var binding))
                 return binding();
-            if (type.IsAbstract || type.IsInterface || type.IsGenericTypeDefinition || type.IsValueType || type == typeof(string))
+            if (type.IsAbstract || type.IsValueType || type.ContainsGenericParameters)
                 return null;
             var constructor = type.GetConstructors().OrderByDescending(c => c.GetParameters().Length).FirstOrDefault();
             if (constructor == null)
