@@ -6,9 +6,7 @@ namespace AskCode.Tests;
 
 public class AdminTests
 {
-    readonly Browser admin = new();
-
-    public AdminTests() => admin.SignIn("alice", "alice123");
+    readonly Browser admin = SignedIn("alice", "alice123");
 
     [Fact]
     public void AdminHomeSignsTheUserOutAndLinksItsPages()

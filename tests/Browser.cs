@@ -37,6 +37,13 @@ public class Browser
 
     public string SignIn(string user, string password) => Post("/Home/Login", null, "username", user, "password", password);
 
+    public static Browser SignedIn(string user, string password)
+    {
+        var browser = new Browser();
+        browser.SignIn(user, password);
+        return browser;
+    }
+
     // Asks a question through the site and answers its id.
     public int Ask(string title, string category = "Java", string? fileName = null)
     {

@@ -6,9 +6,7 @@ namespace AskCode.Tests;
 
 public class HomeTests
 {
-    readonly Browser alice = new();
-
-    public HomeTests() => alice.SignIn("alice", "alice123");
+    readonly Browser alice = SignedIn("alice", "alice123");
 
     [Fact]
     public void SignInTakesOnlyTheRightPasswordAndLogoutEndsIt()
@@ -115,8 +113,7 @@ public class HomeTests
         int id = alice.Ask(Unique("Voted"));
         alice.Get($"/Home/PostVoteCount/{id}");
         alice.Get($"/Home/PostVoteCount/{id}");
-        var bob = new Browser();
-        bob.SignIn("bob", "bob123");
+        var bob = SignedIn("bob", "bob123");
         bob.Get($"/Home/Post/{id}");
         bob.Get($"/Home/PostVoteCount/{id}");
         Assert.Contains("Votes 2,", alice.Get($"/Home/Post/{id}"));
@@ -155,8 +152,7 @@ public class HomeTests
     {
         string mine = Unique("Mine"), bobs = Unique("Bobs");
         alice.Ask(mine);
-        var bob = new Browser();
-        bob.SignIn("bob", "bob123");
+        var bob = SignedIn("bob", "bob123");
         bob.Ask(bobs);
         var page = alice.Get("/Home/MyPosts");
         Assert.Contains(mine, page);
@@ -189,8 +185,7 @@ public class HomeTests
     [Fact]
     public void ProfileTakesANewPasswordAndPicture()
     {
-        var carol = new Browser();
-        carol.SignIn("carol", "carol123");
+        var carol = SignedIn("carol", "carol123");
         var file = Unique("carol") + ".png";
         carol.Post("/Home/EditProfile", file, "Username", "carol", "Password", "carol456");
         Assert.Contains($"/Content/themes/Images/{file}", carol.Get("/Home/UserProfile"));
