@@ -1,7 +1,8 @@
 #!/bin/bash
 # Builds the site and serves it on http://127.0.0.1:$PORT (default 8080) with fastcgi-mono-server4
 # behind nginx until stopped. SITE is the site root (default src/); its database
-# (App_Data/site.db, from App_Data/askCode.sql) and upload folders are made when missing.
+# (App_Data/site.db, from App_Data/askCode.sql) and upload folders are made when missing; nginx
+# serves the uploads as plain files, so none is ever run.
 set -e
 cd "$(dirname "$0")"
 PORT=${PORT:-8080}
@@ -12,6 +13,7 @@ mkdir -p "$run" "$SITE/Files" "$SITE/Content/themes/Images"
 [ -f "$SITE/App_Data/site.db" ] || sqlite3 "$SITE/App_Data/site.db" < "$SITE/App_Data/askCode.sql"
 cat > "$run/nginx.conf" <<CONF
 daemon off;
+user $(id -un);
 pid $run/nginx.pid;
 error_log $run/error.log;
 events {}
@@ -26,6 +28,7 @@ http {
     server {
         listen 127.0.0.1:$PORT;
         root $SITE;
+        location ~ ^/(Files|Content)/ { types {} default_type application/octet-stream; }
         location / {
             include /etc/nginx/fastcgi_params;
             fastcgi_param PATH_INFO "";

@@ -76,26 +76,34 @@ public class HomeTests
     }
 
     [Fact]
-    public void PostsPagesShowsTheSeventhQuestionOnPageTwo()
+    public void PostsPagesShowsTheSeventhQuestionOfEachVisitorsOwnList()
     {
-        var titles = Enumerable.Range(1, 7).Select(i => Unique("Paged")).ToList();
+        var word = Unique("Paged");
+        var titles = Enumerable.Range(1, 7).Select(i => word + i).ToList();
+        alice.Ask(Unique("Unpaged"));
         titles.ForEach(title => alice.Ask(title));
         Assert.DoesNotContain(titles[0], alice.Get("/Home/AllPosts?Type=Latest Posts"));
+        var searcher = new Browser();
+        searcher.Get("/Home/AllPosts?Type=Search Result&Search=" + word);
         var page = alice.Get("/Home/PostsPages?page=2");
         Assert.Contains(titles[0], page);
         Assert.DoesNotContain(titles[1], page);
+        page = searcher.Get("/Home/PostsPages?page=2");
+        Assert.Contains(titles[6], page);
+        Assert.DoesNotContain(titles[5], page);
     }
 
     [Fact]
     public void AskedQuestionShowsItsTextAndFileAndCountsInItsCategory()
     {
         var before = alice.PostCount("Python");
-        string title = Unique("Asked"), file = Unique("asked") + ".txt";
+        string title = Unique("Asked"), name = Unique("asked"), file = name + ".ashx";
         var page = alice.Get($"/Home/Post/{alice.Ask(title, "Python", file)}");
         Assert.Contains("Text of " + title, page);
-        Assert.Contains($"/Files/{file}", page);
-        Assert.Equal("content of " + file, alice.Get($"/Files/{file}"));
-        Assert.Equal(before + 1, alice.PostCount("Python"));
+        var link = Regex.Match(page, $@"/Files/{name}[^""]*").Value;
+        Assert.Equal("content of " + file, alice.Get(link));
+        Assert.DoesNotContain(link, alice.Get($"/Home/Post/{alice.Ask(Unique("Same"), "Python", file)}"));
+        Assert.Equal(before + 2, alice.PostCount("Python"));
     }
 
     [Fact]
@@ -124,7 +132,7 @@ public class HomeTests
     {
         var title = Unique("Answered");
         int id = alice.Ask(title);
-        string file = Unique("answer") + ".txt";
+        string file = Unique("answer");
         var page = alice.Answer(id, "my answer", file);
         Assert.Contains($"/Files/{file}", page);
         int answer = Id(page, "my answer", "CommentVoteCount");
@@ -140,6 +148,7 @@ public class HomeTests
         int id = alice.Ask(title);
         alice.Answer(id, "first answer");
         var page = alice.Answer(id, "second answer");
+        Assert.Throws<HttpRequestException>(() => SignedIn("bob", "bob123").Get($"/Home/MarkAnswer/{Id(page, "first answer", "MarkAnswer")}"));
         alice.Get($"/Home/MarkAnswer/{Id(page, "first answer", "MarkAnswer")}");
         page = alice.Get($"/Home/MarkAnswer/{Id(page, "second answer", "MarkAnswer")}");
         Assert.Contains($"<h2>[SOLVED]{title}</h2>", page);
@@ -162,11 +171,15 @@ public class HomeTests
     [Fact]
     public void EditedTextShowsOnTheQuestion()
     {
-        int id = alice.Ask(Unique("Edited"));
+        var title = Unique("Edited");
+        int id = alice.Ask(title);
         var form = alice.Get($"/Home/EditPost/{id}");
+        Assert.Throws<HttpRequestException>(() => SignedIn("bob", "bob123").Resubmit(form, "/Home/Editted", "CommentMessage", "bob's text"));
         alice.Resubmit(form, "/Home/Editted", "CommentMessage", "new text");
         Assert.Contains("new text", alice.Get($"/Home/Post/{id}"));
-        Assert.Contains("Editted", alice.Resubmit(form, "/Home/EdittedPost", "CommentMessage", "newer text"));
+        var page = alice.Resubmit(form, "/Home/EdittedPost", "CommentMessage", "newer text");
+        Assert.Contains("Editted", page);
+        Assert.Contains(title, page);
         Assert.Contains("newer text", alice.Get($"/Home/Post/{id}"));
     }
 
@@ -176,6 +189,7 @@ public class HomeTests
         var title = Unique("Deleted");
         int id = alice.Ask(title, "Python");
         alice.Answer(id, "answer");
+        Assert.Throws<HttpRequestException>(() => SignedIn("bob", "bob123").Get($"/Home/DeletePost/{id}"));
         var before = alice.PostCount("Python");
         alice.Get($"/Home/DeletePost/{id}");
         Assert.DoesNotContain(title, alice.Get("/Home/AllPosts?Type=Latest Posts"));
@@ -186,10 +200,11 @@ public class HomeTests
     public void ProfileTakesANewPasswordAndPicture()
     {
         var carol = SignedIn("carol", "carol123");
-        var file = Unique("carol") + ".png";
-        carol.Post("/Home/EditProfile", file, "Username", "carol", "Password", "carol456");
-        Assert.Contains($"/Content/themes/Images/{file}", carol.Get("/Home/UserProfile"));
-        Assert.Equal("content of " + file, carol.Get($"/Content/themes/Images/{file}"));
+        var name = Unique("carol");
+        carol.Post("/Home/EditProfile", name + ".png", "Username", "carol", "Password", "carol456");
+        var link = Regex.Match(carol.Get("/Home/UserProfile"), $@"/Content/themes/Images/{name}[^""]*").Value;
+        Assert.Equal("content of " + name + ".png", carol.Get(link));
+        SignedIn("bob", "bob123").Post("/Home/EditProfile", null, "Username", "carol", "Password", "bob123");
         Assert.Contains("Signed in as carol", new Browser().SignIn("carol", "carol456"));
     }
 

@@ -18,7 +18,7 @@ namespace AskCode.Controllers
         {
             hr = h;
         }
-        static string type;
+        string type { get { return (string)Session["type"]; } set { Session["type"] = value; } }
         askCodeDataEntities4 cx =new askCodeDataEntities4();
         int counter;
         public ActionResult Index()
@@ -34,7 +34,7 @@ namespace AskCode.Controllers
         //Implements pagination and alters the result of partitioned view
         public ActionResult PostsPages(int page)
         {
-            return View(SearchOnBasis(type, null).ToPagedList(page, 6));
+            return View(SearchOnBasis(type, (string)Session["content"]).ToPagedList(page, 6));
         }
         //Shows list of all posts according to the selected criteria by the call the other function and call returned value to paging class
         public ActionResult AllPosts(string Type)
@@ -79,14 +79,16 @@ namespace AskCode.Controllers
         //passes the obj to repo to perform the update
         public ActionResult Editted(Comment c)
         {
-
+            string user = Session["username"].ToString();
+            cx.Comments.First(x => x.CommentId == c.CommentId && x.CommentUsername.Trim() == user);
             c.CommentFile = "";
             hr.Edit(c);
             return RedirectToAction("MyPosts");
         }
         public ActionResult DeletePost(int id)
         {
-            Post p = cx.Posts.First(it => it.PostId == id);
+            string user = Session["username"].ToString();
+            Post p = cx.Posts.First(it => it.PostId == id && it.PostUsername.Trim() == user);
 
             Category ca = cx.Categories.First(x => x.CatId == p.CatId);
             ca.PostCount -= 1;
@@ -115,7 +117,8 @@ namespace AskCode.Controllers
         }
         public ActionResult EdittedPost(Comment c)
         {
-            Comment co = cx.Comments.First(x => x.CommentId == c.CommentId);
+            string user = Session["username"].ToString();
+            Comment co = cx.Comments.First(x => x.CommentId == c.CommentId && x.CommentUsername.Trim() == user);
             co.CommentMessage = c.CommentMessage;
             cx.Entry(co).State = EntityState.Modified;
             try
@@ -133,7 +136,7 @@ namespace AskCode.Controllers
                 }
             }
             Session["Login"] = "Editted";
-            return View("MyPosts");
+            return RedirectToAction("MyPosts");
         }
         
         //Gets the Post page content from textbox and adds to the repository
@@ -170,6 +173,7 @@ namespace AskCode.Controllers
                 {
                     HttpPostedFileBase file = Request.Files[i];
                     string fileName = System.IO.Path.GetFileName(file.FileName);
+                    fileName = System.IO.Path.ChangeExtension(fileName, Guid.NewGuid().ToString("N") + System.IO.Path.GetExtension(fileName));
                     file.SaveAs((Server.MapPath("~/Files/" + fileName)));
                     c.CommentFile += fileName + ",";
                 }
@@ -278,7 +282,8 @@ namespace AskCode.Controllers
         public ActionResult MarkAnswer(int id)
         {
             Comment c = cx.Comments.First(x => x.CommentId == id);
-            Post p = cx.Posts.First(x => x.PostId == c.PostId);
+            string user = Session["username"].ToString();
+            Post p = cx.Posts.First(x => x.PostId == c.PostId && x.PostUsername.Trim() == user);
             try
             {
                 Comment a = cx.Comments.First(x => x.PostId == c.PostId && x.AnswerStatus == 1);
@@ -343,6 +348,7 @@ namespace AskCode.Controllers
                 {
                     HttpPostedFileBase file = Request.Files[i];
                      string fileName = System.IO.Path.GetFileName(file.FileName);
+                     fileName = System.IO.Path.ChangeExtension(fileName, Guid.NewGuid().ToString("N") + System.IO.Path.GetExtension(fileName));
                      file.SaveAs((Server.MapPath("~/Files/" + fileName)));
                          c.CommentFile += fileName + ",";
                 }
@@ -361,6 +367,7 @@ namespace AskCode.Controllers
         public List<Post> SearchOnBasis(string key, string content)
         {
             type = key;
+            Session["content"] = content;
             if (key == "category")
             {
                 Category cat = new Category();
@@ -436,10 +443,12 @@ namespace AskCode.Controllers
         //Stores the profile of the user into the db
         public ActionResult EditProfile(User u)
         {
+            u.Username = Session["username"].ToString();
             try
             {
  HttpPostedFileBase file = Request.Files[0];
                         string fileName = System.IO.Path.GetFileName(file.FileName);
+                        fileName = System.IO.Path.ChangeExtension(fileName, Guid.NewGuid().ToString("N") + System.IO.Path.GetExtension(fileName));
                         file.SaveAs((Server.MapPath("~/Content/themes/Images/" + fileName)));
                         u.UserFile= fileName;
             }
