@@ -214,5 +214,12 @@ namespace AskCode.Controllers
             var res = ed.Users.Where(t => t.Username.Trim().Equals(Username)).Count() == 0;
             return Json(res, JsonRequestBehavior.AllowGet);
         }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                ed.Dispose();
+            base.Dispose(disposing);
+        }
     }
 }

@@ -463,5 +463,12 @@ namespace AskCode.Controllers
         {
             return Json(cx.Tags.Where(t => t.TagName.Contains(term)), JsonRequestBehavior.AllowGet);
         }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                cx.Dispose();
+            base.Dispose(disposing);
+        }
     }
 }
