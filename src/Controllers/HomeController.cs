@@ -20,7 +20,6 @@ namespace AskCode.Controllers
         }
         string type { get { return (string)Session["type"]; } set { Session["type"] = value; } }
         askCodeDataEntities4 cx =new askCodeDataEntities4();
-        int counter;
         public ActionResult Index()
         {
             return RedirectToAction("AllPosts",new {Type=""});
@@ -95,7 +94,6 @@ namespace AskCode.Controllers
             cx.Entry(ca).State = EntityState.Modified;
 
             IQueryable<Comment> ad = cx.Comments.Where(x => x.PostId == id);
-            IQueryable<PostViewVote> pv;
 
             foreach (var c in ad)
             {
@@ -106,7 +104,7 @@ namespace AskCode.Controllers
 
 
             {
-                pv = cx.PostViewVotes.Where(x => x.PostId == id);
+                IQueryable<PostViewVote> pv = cx.PostViewVotes.Where(x => x.PostId == id);
                 foreach (var e in pv)
                     cx.PostViewVotes.Remove(e);
                 cx.Posts.Remove(p);
@@ -178,7 +176,7 @@ namespace AskCode.Controllers
                     c.CommentFile += fileName + ",";
                 }
             }
-            catch (Exception e) { }
+            catch (Exception) { }
             cx.Entry(p).State = EntityState.Modified;
             cx.Comments.Add(c);
             cx.SaveChanges();
@@ -213,7 +211,7 @@ namespace AskCode.Controllers
 
             }
         }
-            catch (NullReferenceException ae) { }
+            catch (NullReferenceException) { }
             
             {
                 List<Comment> lc =cx.Comments.Where(x=>x.PostId==id).ToList();
@@ -238,7 +236,7 @@ namespace AskCode.Controllers
                     cx.SaveChanges();
                 }
             }
-            catch (Exception a)
+            catch (Exception)
             {
                 PostViewVote pa = new PostViewVote();
                 pa.PostId = p.PostId;
@@ -286,10 +284,10 @@ namespace AskCode.Controllers
             Post p = cx.Posts.First(x => x.PostId == c.PostId && x.PostUsername.Trim() == user);
             try
             {
-                Comment a = cx.Comments.First(x => x.PostId == c.PostId && x.AnswerStatus == 1);
+                cx.Comments.First(x => x.PostId == c.PostId && x.AnswerStatus == 1);
                 c.AnswerStatus = 1;
             }
-            catch (Exception abc)
+            catch (Exception)
             {
                 string title = "[SOLVED]" + p.PostTitle.Trim();
                 p.PostTitle = title;
@@ -353,7 +351,7 @@ namespace AskCode.Controllers
                          c.CommentFile += fileName + ",";
                 }
             }
-            catch (Exception ae) { }
+            catch (Exception) { }
             
             Post p = cx.Posts.First(x => x.PostId == c.PostId);
             p.CommentCount += 1;
@@ -370,12 +368,11 @@ namespace AskCode.Controllers
             Session["content"] = content;
             if (key == "category")
             {
-                Category cat = new Category();
                 if (content == "C")
                     content += "#";
                 else if (content == "C  /C")
                     content = "C++/C";
-                cat = cx.Categories.First(x => x.CatName.TrimEnd(new char[] { }) == content);
+                Category cat = cx.Categories.First(x => x.CatName.TrimEnd() == content);
                 ViewBag.cat = content;
                 return cx.Posts.Where(x => x.CatId == cat.CatId).ToList();
 
@@ -435,7 +432,7 @@ namespace AskCode.Controllers
         public ActionResult MyProfile()
         {
             string username = Session["username"].ToString();
-            User u = cx.Users.First(x => x.Username.TrimEnd(new char[] { }) == username);
+            User u = cx.Users.First(x => x.Username.TrimEnd() == username);
             if (u.UserFile == null)
                 u.UserFile = "";
             return View(u);
@@ -452,7 +449,7 @@ namespace AskCode.Controllers
                         file.SaveAs((Server.MapPath("~/Content/themes/Images/" + fileName)));
                         u.UserFile= fileName;
             }
-            catch (Exception ab) { }
+            catch (Exception) { }
                 cx.Entry(u).State = EntityState.Modified;
                 cx.SaveChanges();
             
