@@ -42,8 +42,8 @@ namespace AskCode.Controllers
             Category cat = ed.Categories.First(x => x.CatId == post.CatId);
             cat.PostCount = cat.PostCount - 1;
             ed.Entry(cat).State = System.Data.Entity.EntityState.Modified;
-            var z = ed.Comments.Where(x => x.PostId == id);
-            foreach(Comment comment in z)
+            var comments = ed.Comments.Where(x => x.PostId == id);
+            foreach(Comment comment in comments)
             {
                 ed.Comments.Remove(comment);
                 foreach (var item in ed.CommentVotes.Where(x=>x.CommentId==comment.CommentId))
@@ -52,8 +52,8 @@ namespace AskCode.Controllers
                 }
             }
             {
-                var xx = ed.PostViewVotes.Where(x => x.PostId == id);
-                foreach (var item in xx)
+                var views = ed.PostViewVotes.Where(x => x.PostId == id);
+                foreach (var item in views)
                 {
                     ed.PostViewVotes.Remove(item);
                 }
@@ -114,9 +114,9 @@ namespace AskCode.Controllers
         }
         public ActionResult AddedCategory()
         {
-            var path = Request["cat"];
+            var name = Request["cat"];
             Category c = new Category();
-            c.CatName = path;
+            c.CatName = name;
             c.PostCount = 0;
             hr.save(c);
             Session["Message"] = "Category Added";
@@ -156,22 +156,22 @@ namespace AskCode.Controllers
         public ActionResult DeleteCategory(int id)
         {
             var category = ed.Categories.First(x => x.CatId == id);
-            foreach(var posts in ed.Posts.Where(x=>x.CatId==category.CatId))
+            foreach(var post in ed.Posts.Where(x=>x.CatId==category.CatId))
             {
-                foreach(var comments in ed.Comments.Where(x=>x.PostId==posts.PostId))
+                foreach(var comment in ed.Comments.Where(x=>x.PostId==post.PostId))
                 {
-                    ed.Comments.Remove(comments);
-                    foreach(var comvotes in ed.CommentVotes.Where(x=>x.CommentId==comments.CommentId))
+                    ed.Comments.Remove(comment);
+                    foreach(var vote in ed.CommentVotes.Where(x=>x.CommentId==comment.CommentId))
                     {
-                        ed.CommentVotes.Remove(comvotes);
+                        ed.CommentVotes.Remove(vote);
                     }
                 }
-                var yy = ed.PostViewVotes.Where(x => x.PostId == posts.PostId);
-                foreach (var item in yy)
+                var views = ed.PostViewVotes.Where(x => x.PostId == post.PostId);
+                foreach (var item in views)
                 {
                     ed.PostViewVotes.Remove(item);
                 }
-                ed.Posts.Remove(posts);
+                ed.Posts.Remove(post);
             }
             ed.Categories.Remove(category);
             ed.SaveChanges();
@@ -200,9 +200,9 @@ namespace AskCode.Controllers
 
         public ActionResult AddedTag()
         {
-            var path = Request["tag"];
+            var name = Request["tag"];
             Tag t = new Tag();
-            t.TagName = path;
+            t.TagName = name;
             ed.Tags.Add(t);
             ed.SaveChanges();
             Session["Message"] = "Tag Added";

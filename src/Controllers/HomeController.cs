@@ -93,9 +93,9 @@ namespace AskCode.Controllers
             ca.PostCount -= 1;
             cx.Entry(ca).State = EntityState.Modified;
 
-            IQueryable<Comment> ad = cx.Comments.Where(x => x.PostId == id);
+            IQueryable<Comment> comments = cx.Comments.Where(x => x.PostId == id);
 
-            foreach (var c in ad)
+            foreach (var c in comments)
             {
                 foreach (var e in cx.CommentVotes.Where(x => x.CommentId == c.CommentId))
                     cx.CommentVotes.Remove(e);
@@ -252,29 +252,29 @@ namespace AskCode.Controllers
         //counts the number of votes for a comment
         public ActionResult CommentVoteCount(int id)
         {
-            Comment p = cx.Comments.First(x => x.CommentId == id);
-            List<CommentVote> lc = cx.CommentVotes.Where(x => x.CommentId == p.CommentId).ToList();
+            Comment c = cx.Comments.First(x => x.CommentId == id);
+            List<CommentVote> lc = cx.CommentVotes.Where(x => x.CommentId == c.CommentId).ToList();
             bool status = true;
             foreach (CommentVote e in lc)
             {
-                if (e.CommentId == p.CommentId && Session["username"].ToString() == e.CommentUserId.Trim())
+                if (e.CommentId == c.CommentId && Session["username"].ToString() == e.CommentUserId.Trim())
                 {
                     status = false; break;
                 }
             }
             if (status)
             {
-                CommentVote c = new CommentVote();
-                c.CommentId = p.CommentId;
-                c.CommentUserId = Session["username"].ToString();
-                cx.CommentVotes.Add(c);
+                CommentVote v = new CommentVote();
+                v.CommentId = c.CommentId;
+                v.CommentUserId = Session["username"].ToString();
+                cx.CommentVotes.Add(v);
                 cx.SaveChanges();
-                p.VoteCount += 1;
-                cx.Entry(p).State = EntityState.Modified;
+                c.VoteCount += 1;
+                cx.Entry(c).State = EntityState.Modified;
                 cx.SaveChanges();
 
             }
-            return RedirectToAction("Post",new {id=p.PostId});
+            return RedirectToAction("Post",new {id=c.PostId});
         }
         //marks the solved question as solved by changing the title
         public ActionResult MarkAnswer(int id)
