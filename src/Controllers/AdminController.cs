@@ -51,17 +51,15 @@ namespace AskCode.Controllers
                     ed.CommentVotes.Remove(item);
                 }
             }
+            var views = ed.PostViewVotes.Where(x => x.PostId == id);
+            foreach (var item in views)
             {
-                var views = ed.PostViewVotes.Where(x => x.PostId == id);
-                foreach (var item in views)
-                {
-                    ed.PostViewVotes.Remove(item);
-                }
-                ed.Posts.Remove(post);
-                ed.SaveChanges();
-                Session["Message"] = "Deleted";
-                return RedirectToAction("Posts");
+                ed.PostViewVotes.Remove(item);
             }
+            ed.Posts.Remove(post);
+            ed.SaveChanges();
+            Session["Message"] = "Deleted";
+            return RedirectToAction("Posts");
             
         }
         public ActionResult EdittedPost(Comment c)
@@ -137,14 +135,12 @@ namespace AskCode.Controllers
             }
             int postId = ed.Comments.First(x => x.CommentId == id).PostId;
             hr.DeleteComment(id);
-            {
 
-                Post p = ed.Posts.First(x => x.PostId == postId);
-                p.CommentCount = p.CommentCount - 1;
-                ed.Entry(p).State = System.Data.Entity.EntityState.Modified;
-                ed.SaveChanges();
-                return View("Posts");
-            }
+            Post p = ed.Posts.First(x => x.PostId == postId);
+            p.CommentCount = p.CommentCount - 1;
+            ed.Entry(p).State = System.Data.Entity.EntityState.Modified;
+            ed.SaveChanges();
+            return View("Posts");
             
 
         }

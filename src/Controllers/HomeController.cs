@@ -103,15 +103,13 @@ namespace AskCode.Controllers
             }
 
 
-            {
-                IQueryable<PostViewVote> pv = cx.PostViewVotes.Where(x => x.PostId == id);
-                foreach (var e in pv)
-                    cx.PostViewVotes.Remove(e);
-                cx.Posts.Remove(p);
-                cx.SaveChanges();
-                Session["Login"] = "Deleted";
-                return RedirectToAction("MyPosts");
-            }
+            IQueryable<PostViewVote> pv = cx.PostViewVotes.Where(x => x.PostId == id);
+            foreach (var e in pv)
+                cx.PostViewVotes.Remove(e);
+            cx.Posts.Remove(p);
+            cx.SaveChanges();
+            Session["Login"] = "Deleted";
+            return RedirectToAction("MyPosts");
         }
         public ActionResult EdittedPost(Comment c)
         {
@@ -213,10 +211,8 @@ namespace AskCode.Controllers
         }
             catch (NullReferenceException) { }
             
-            {
-                List<Comment> lc =cx.Comments.Where(x=>x.PostId==id).ToList();
-                return View(lc);
-            }
+            List<Comment> lc =cx.Comments.Where(x=>x.PostId==id).ToList();
+            return View(lc);
         }
         //Counts the number of votes for a post
         public ActionResult PostVoteCount(int id)
